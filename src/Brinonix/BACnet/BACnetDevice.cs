@@ -252,9 +252,9 @@ namespace Brinonix.BACnet
                             DecodeDelegate Decoder = new DecodeDelegate(BACnetValue.Decode);
                             // Prescale and Scale need their own decoders in place of the generic
                             // one.
-                            if (Property.ID == BACnetPropertyID.PropPrescale)
+                            if (Property.ID == (uint)BACnetPropertyID.PropPrescale)
                                 Decoder = new DecodeDelegate(BACnetPrescale.Decode);
-                            if (Property.ID == BACnetPropertyID.PropScale)
+                            if (Property.ID == (uint)BACnetPropertyID.PropScale)
                                 Decoder = new DecodeDelegate(BACnetScale.Decode);
 
                             Value = DecodeSingle2(Reply, PropertyTagBase + 2, Decoder);
@@ -400,7 +400,7 @@ namespace Brinonix.BACnet
         public Byte[] ReadFile(BACnetObject File)
         {
             // The file size is read first, and it sets how many bytes are requested in total.
-            UInt32 FileLength = (UInt32)ReadProperty(new BACnetProperty(File, BACnetPropertyID.PropFileSize));
+            UInt32 FileLength = (UInt32)ReadProperty(new BACnetProperty(File, (uint)BACnetPropertyID.PropFileSize));
 
             UInt32 i = FileLength;
             MemoryStream Data = new MemoryStream();

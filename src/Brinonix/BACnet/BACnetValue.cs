@@ -59,6 +59,14 @@ namespace Brinonix.BACnet
 
         public abstract void Encode(Stream Stream, int? ContextTag);
 
+        /// <summary>
+        /// Encodes the value with its application tag.
+        /// </summary>
+        public void Encode(Stream Stream)
+        {
+            Encode(Stream, null);
+        }
+
         public static implicit operator BACnetValue(bool Value)
         {
             return new BACnetBoolean(Value);
