@@ -4,7 +4,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 bash stubs/build.sh
 dotnet build -v q -nologo ProductConfig.sln >/dev/null
-export LD_PRELOAD="$PWD/stubs/bin/hostshim.so"
+export LD_PRELOAD="$PWD/stubs/bin/ptyshim.so"
 dir=/tmp/productconfig
 mkdir -p "$dir"
 socat pty,raw,echo=0,link="$dir/port" pty,raw,echo=0,link="$dir/meter" &

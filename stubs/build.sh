@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
-# Builds the LD_PRELOAD stand-in (hostshim.c) into stubs/bin/hostshim.so when it is missing or older.
+# Builds the LD_PRELOAD stand-in (ptyshim.c) into stubs/bin/ptyshim.so when it is missing or older.
 set -euo pipefail
 cd "$(dirname "$0")"
-if [ ! -f bin/hostshim.so ] || [ hostshim.c -nt bin/hostshim.so ]; then
+if [ ! -f bin/ptyshim.so ] || [ ptyshim.c -nt bin/ptyshim.so ]; then
     mkdir -p bin
-    gcc -shared -fPIC -O2 -Wall -o bin/hostshim.so hostshim.c -ldl
+    gcc -shared -fPIC -O2 -Wall -o bin/ptyshim.so ptyshim.c -ldl
 fi

@@ -1,16 +1,12 @@
 /*
- * Stand-in, loaded with LD_PRELOAD, for what a Windows host with a real serial port gives
- * the programs:
- * - a real port's modem lines. Mono's SerialPort.Open sets DTR with TIOCMGET/TIOCMSET, which a
- *   pseudo-terminal refuses; here those modem-line requests succeed on it (TIOCMGET gives 0).
- * - user32's SendMessage, which Brinonix.Common.Log calls to pause a text box's redrawing;
- *   Brinonix.dll.config maps it here. It does nothing and returns 0.
+ * Stand-in, loaded with LD_PRELOAD, for a real serial port's modem lines. Mono's SerialPort.Open
+ * sets DTR with TIOCMGET/TIOCMSET, which a pseudo-terminal refuses; here those modem-line
+ * requests succeed on it (TIOCMGET gives 0). Every other ioctl goes through unchanged.
  */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>
 #include <stdarg.h>
-#include <stdint.h>
 #include <sys/ioctl.h>
 
 int ioctl(int fd, unsigned long request, ...)
@@ -31,9 +27,4 @@ int ioctl(int fd, unsigned long request, ...)
         return 0;
     }
     return result;
-}
-
-intptr_t SendMessage(intptr_t window, int32_t message, int32_t wparam, int32_t lparam)
-{
-    return 0;
 }
