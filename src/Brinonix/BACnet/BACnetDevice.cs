@@ -144,7 +144,7 @@ namespace Brinonix.BACnet
             if (Priority != null && (Priority < 1 || Priority > 16))
                 throw new ArgumentOutOfRangeException("Priority", Priority, "Invalid priority");
             if (Priority != null)
-                Brinonix.BACnet.BACnetUnsigned.Encode(Request, 0x40, (UInt32)Priority.Value);
+                Brinonix.BACnet.BACnetUnsigned.Encode(Request, 0x48, (UInt32)Priority.Value); // context tag 4
 
             // An out-of-range priority has already thrown above, so nothing is sent in that case.
             // Valid priorities are 1 to 16 and go after the closing tag.
@@ -394,7 +394,20 @@ namespace Brinonix.BACnet
 
             _DataLink.Send(Request, _Address);
 
-            return null;
+            // The acknowledgement echoes the vendor ID and service number; its result block, when
+            // it carries one, sits inside context tag 2.
+            BACnetPDU Reply = Request.Reply;
+            Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+            Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+            if (Reply.Position == Reply.Length)
+                return null;
+            if (Reply.ReadByte() != 0x2E)
+                throw new BACnetException("Missing result block open tag");
+            Byte[] Result = new Byte[Reply.Length - Reply.Position - 1];
+            Reply.Read(Result, 0, Result.Length);
+            if (Reply.ReadByte() != 0x2F)
+                throw new BACnetException("Missing result block close tag");
+            return Result;
         }
 
         public Byte[] ReadFile(BACnetObject File)
