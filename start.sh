@@ -3,10 +3,11 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 bash stubs/build.sh
-dotnet build -v q -nologo ProductConfig.sln >/dev/null
+dotnet build -v q -nologo ProductConfig.sln
 export LD_PRELOAD="$PWD/stubs/bin/ptyshim.so"
 dir=/tmp/productconfig
 mkdir -p "$dir"
+rm -f "$dir/port" "$dir/meter"
 socat pty,raw,echo=0,link="$dir/port" pty,raw,echo=0,link="$dir/meter" &
 pids=$!
 trap 'kill $pids 2>/dev/null || true' EXIT

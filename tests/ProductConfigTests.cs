@@ -46,6 +46,8 @@ public class ProductConfigTests
             Assert.Equal("Roof plant room", Com.ReadAllDeviceInfo()["Location"]);
             Assert.Throws<ArgumentException>(() => Com.WriteLocation(new string('x', 32)));
             Assert.Equal("Roof plant room", Pair.Meter.Location);
+            Assert.True(Com.WriteLocation(""));
+            Assert.Equal("", Com.ReadAllDeviceInfo()["Location"]);
         }
     }
 

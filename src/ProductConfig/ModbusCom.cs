@@ -123,9 +123,8 @@ namespace ProductConfig
                 return ret;
             }
             // The location text read earlier is removed so the regex sees only the vendor, model,
-            // serial number and revision. An empty location makes Replace throw, and that
-            // exception is not caught here.
-            rt2000sn = rt2000sn.Replace(Location, "").Trim();
+            // serial number and revision. An empty location has nothing to remove.
+            rt2000sn = (Location.Length > 0 ? rt2000sn.Replace(Location, "") : rt2000sn).Trim();
             Regex re = new Regex("(?<vendor>(Brinonix Sensors|Northwind Automation)) (?<model>\\S+) (?<sn>\\S+) (?<rev>.*$)");
             // If the pattern does not match, the groups are empty strings, so model, serial number
             // and firmware come back empty rather than null.
