@@ -132,6 +132,9 @@ namespace Meter
                 throw new BACnetException("{0}", Reply);
         }
 
+        /// <summary>
+        /// The meter answers during Send, so its answers are all in: nothing is waited for.
+        /// </summary>
         public override List<BACnetUnconfirmedRequest> Wait(BACnetPDU.UnconfirmedService Type, TimeSpan Timeout)
         {
             lock (Answers)
