@@ -101,7 +101,7 @@ namespace Brinonix
             Head.CopyTo(Reply, 0);
             _Port.ReadBytes(Length + 2, ReplyTimeout).CopyTo(Reply, 3);
 
-            if (Crc(Reply, Reply.Length - 2) != (Reply[Reply.Length - 2] | (Reply[Reply.Length - 1] << 8)))
+            if (!CrcMatches(Reply))
                 throw new IOException("Modbus reply has a bad CRC");
             if (Reply[0] != _SlaveAddress)
                 throw new IOException(string.Format("Modbus reply from address {0}, expected {1}", Reply[0], _SlaveAddress));
@@ -134,6 +134,15 @@ namespace Brinonix
             ushort Value = Crc(Frame, Frame.Length - 2);
             Frame[Frame.Length - 2] = (byte)Value;
             Frame[Frame.Length - 1] = (byte)(Value >> 8);
+        }
+
+        /// <summary>
+        /// Whether the last two bytes hold the CRC of the others.
+        /// </summary>
+        internal static bool CrcMatches(byte[] Frame)
+        {
+            ushort Value = Crc(Frame, Frame.Length - 2);
+            return Frame[Frame.Length - 2] == (byte)Value && Frame[Frame.Length - 1] == (byte)(Value >> 8);
         }
 
         /// <summary>

@@ -102,6 +102,12 @@ namespace Meter
                 this.Class = Class;
                 this.Code = Code;
             }
+
+            public void Encode(Stream Body)
+            {
+                new BACnetEnumerated((uint)Class).Encode(Body);
+                new BACnetEnumerated((uint)Code).Encode(Body);
+            }
         }
 
         private class RejectReply : Exception
@@ -189,8 +195,7 @@ namespace Meter
                 Body = new MemoryStream();
                 if (Request.Service == BACnetPDU.ConfirmedService.WritePropertyMultiple)
                     Body.WriteByte(0x0E);
-                new BACnetEnumerated((uint)Error.Class).Encode(Body);
-                new BACnetEnumerated((uint)Error.Code).Encode(Body);
+                Error.Encode(Body);
                 if (Request.Service == BACnetPDU.ConfirmedService.WritePropertyMultiple)
                 {
                     Body.WriteByte(0x0F);
@@ -352,8 +357,7 @@ namespace Meter
             catch (ErrorReply Error)
             {
                 Body.WriteByte(0x5E);
-                new BACnetEnumerated((uint)Error.Class).Encode(Body);
-                new BACnetEnumerated((uint)Error.Code).Encode(Body);
+                Error.Encode(Body);
                 Body.WriteByte(0x5F);
             }
         }

@@ -93,9 +93,7 @@ namespace Meter
                         Port.DiscardInBuffer();
                         continue;
                     }
-                    if (ModBus.Crc(Request, Request.Length - 2) != (Request[Request.Length - 2] | (Request[Request.Length - 1] << 8)))
-                        continue;
-                    if (Request[0] != SlaveAddress)
+                    if (!ModBus.CrcMatches(Request) || Request[0] != SlaveAddress)
                         continue;
                     byte[] Reply = Answer(Request);
                     ModBus.AppendCrc(Reply);
