@@ -92,6 +92,8 @@ public class BACnetTests
 
         Meter.WhoIs(3417, 3417);
         Assert.Single(Link.Wait(BACnetPDU.UnconfirmedService.IAm, TimeSpan.Zero));
+        Meter.WhoIs();
+        Assert.Single(Link.Wait(BACnetPDU.UnconfirmedService.IAm, TimeSpan.Zero));
         Meter.WhoIs(1, 10);
         Assert.Empty(Link.Wait(BACnetPDU.UnconfirmedService.IAm, TimeSpan.Zero));
 

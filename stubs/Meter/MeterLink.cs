@@ -1,6 +1,7 @@
 // Stand-in for the meter on its BACnet MS/TP link: a BACnetDataLink that answers as the meter
-// would, from a table of property values that writes change. It parses each request with the
-// library's own BACnetPDU.Parse and decoders. It is not the meter's firmware.
+// would, from a table of property values that writes change. It parses each confirmed request
+// with the library's own BACnetPDU.Parse, and every request with its decoders. It is not the
+// meter's firmware.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -122,13 +123,15 @@ namespace Meter
 
         public override void Send(BACnetPDU PDU, uint DestAddress)
         {
-            BACnetPDU Request = BACnetPDU.Parse(PDU.ToArray());
-            if (Request is BACnetUnconfirmedRequest)
+            // An unconfirmed request may hold no parameters (a Who-Is without limits), which is
+            // too short for BACnetPDU.Parse: its parameters follow the two-byte header and service.
+            if (PDU is BACnetUnconfirmedRequest)
             {
                 if (DestAddress == MacAddress || DestAddress == Broadcast)
-                    Receive((BACnetUnconfirmedRequest)Request);
+                    Receive(((BACnetUnconfirmedRequest)PDU).Service, new MemoryStream(PDU.ToArray(), 4, (int)PDU.Length - 4));
                 return;
             }
+            BACnetPDU Request = BACnetPDU.Parse(PDU.ToArray());
             if (DestAddress != MacAddress)
                 throw new BACnetException("No reply from MAC address {0}", DestAddress);
 
@@ -480,13 +483,13 @@ namespace Meter
         /// Who-Is and Who-Has are answered when the device instance is inside their limits;
         /// Time-Synchronization sets the clock.
         /// </summary>
-        private void Receive(BACnetUnconfirmedRequest Request)
+        private void Receive(BACnetPDU.UnconfirmedService Service, Stream Request)
         {
             uint? Low = ReadOptional(Request, 0);
             uint? High = ReadOptional(Request, 1);
             bool Inside = (Low == null || Low <= DeviceInstance) && (High == null || DeviceInstance <= High);
             MemoryStream Answer = new MemoryStream();
-            switch (Request.Service)
+            switch (Service)
             {
                 case BACnetPDU.UnconfirmedService.WhoIs:
                     if (!Inside)
