@@ -271,11 +271,12 @@ namespace Meter
             Dictionary<uint, BACnetValue> Values = Find(ObjectID);
             BACnetValue Value;
             DateTime Now = DateTime.Now + ClockOffset;
-            if (Values == Objects[Device.ID.Value] && PropertyID == BACnetProperty.ObjectList)
+            bool OfDevice = Values == Objects[Device.ID.Value];
+            if (OfDevice && PropertyID == BACnetProperty.ObjectList)
                 Value = new BACnetArray(Objects.Keys.Select(ID => (BACnetValue)new BACnetObjectID(ID)).ToList());
-            else if (Values == Objects[Device.ID.Value] && PropertyID == LocalDate)
+            else if (OfDevice && PropertyID == LocalDate)
                 Value = new BACnetDate(Now);
-            else if (Values == Objects[Device.ID.Value] && PropertyID == LocalTime)
+            else if (OfDevice && PropertyID == LocalTime)
                 Value = new BACnetTime(Now);
             else if (!Values.TryGetValue(PropertyID, out Value))
                 throw new ErrorReply(BACnetError.ErrorClass.Property, BACnetError.ErrorCode.UnknownProperty);
@@ -351,10 +352,7 @@ namespace Meter
             {
                 BACnetValue Value = Lookup(ObjectID, PropertyID, Index);
                 Body.WriteByte(0x4E);
-                if (Value is BACnetPrescale || Value is BACnetScale)
-                    Value.Encode(Body, null);
-                else
-                    EncodeValue(Body, Value);
+                EncodeValue(Body, Value);
                 Body.WriteByte(0x4F);
             }
             catch (ErrorReply Error)
