@@ -10,11 +10,14 @@ public class PDUTests
         Assert.Equal(5, Simple.InvokeID);
         Assert.Equal(BACnetPDU.ConfirmedService.WriteProperty, Simple.Service);
 
-        // A source address (NPDU control 0x08) is skipped: length 2, then the address.
-        BACnetComplexACK Complex = Assert.IsType<BACnetComplexACK>(BACnetPDU.Parse(new byte[] { 0x01, 0x08, 0x02, 0xAA, 0xBB, 0x30, 0x07, 0x0C, 0x21, 0x2A }));
+        // A source (NPDU control 0x08) is skipped: network 5, length 2, then the address.
+        BACnetComplexACK Complex = Assert.IsType<BACnetComplexACK>(BACnetPDU.Parse(new byte[] { 0x01, 0x08, 0x00, 0x05, 0x02, 0xAA, 0xBB, 0x30, 0x07, 0x0C, 0x21, 0x2A }));
         Assert.Equal(7, Complex.InvokeID);
         Assert.Equal(BACnetPDU.ConfirmedService.ReadProperty, Complex.Service);
         Assert.Equal(42u, (uint)BACnetValue.Decode(Complex));
+        // With a destination as well (0x28), the hop count follows both addresses.
+        BACnetUnconfirmedRequest Broadcast = Assert.IsType<BACnetUnconfirmedRequest>(BACnetPDU.Parse(new byte[] { 0x01, 0x28, 0xFF, 0xFF, 0x00, 0x00, 0x05, 0x01, 0x07, 0xFF, 0x10, 0x08, 0x09, 0x05, 0x19, 0x05 }));
+        Assert.Equal(BACnetPDU.UnconfirmedService.WhoIs, Broadcast.Service);
     }
 
     [Fact]

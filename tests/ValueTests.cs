@@ -39,6 +39,7 @@ public class ValueTests
             Assert.Equal(Value.ToString(), Result.ToString());
         }
         Assert.IsType<BACnetNull>(Decode(Encode(new BACnetNull())));
+        Assert.IsType<BACnetEnumerated>(Decode(Encode(BACnetDevice.Reliability.NoSensor)));
         Assert.Equal(new[] { true, false, true }, (bool[])Decode(Encode(new BACnetBitString(new[] { true, false, true }))));
         BACnetDate Date = (BACnetDate)Decode(Encode(new BACnetDate(2026, 12, 13)));
         Assert.Equal(new DateTime(2026, 12, 13), Date.Value);
@@ -59,6 +60,7 @@ public class ValueTests
         Assert.Equal(304, Long.Length);
         Assert.Equal(300, ((byte[])Decode(Long)).Length);
         Assert.Equal(new byte[] { 0x29, 0x05 }, Encode(new BACnetUnsigned(5), 2));
+        Assert.Equal(new byte[] { 0x19, 0x01 }, Encode(new BACnetBoolean(true), 1));
     }
 
     [Fact]

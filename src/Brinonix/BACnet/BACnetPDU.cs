@@ -86,8 +86,8 @@ namespace Brinonix.BACnet
             int NPDU = Buffer[Index + 1];
             Index += 2;
             Count -= 2;
-            // Skips two bytes, then reads a length byte; the skip covers that length byte, the
-            // address, and one byte after it, e.g. length 6 skips 8.
+            // Skips the two-byte network number, then a length byte plus the address it counts,
+            // e.g. length 6 skips 9.
             if ((NPDU & 0x20) != 0) // Destination present
             {
                 Index += 2;
@@ -95,17 +95,25 @@ namespace Brinonix.BACnet
                 if (Count < 1)
                     throw new BACnetException("Buffer underflow");
                 int MACLength = Buffer[Index];
-                Index += MACLength + 2;
-                Count -= MACLength + 2;
+                Index += MACLength + 1;
+                Count -= MACLength + 1;
             }
-            // Skips a length byte plus the address it counts, e.g. length 6 skips 7.
+            // The source is laid out as the destination is.
             if ((NPDU & 0x08) != 0)
             {
+                Index += 2;
+                Count -= 2;
                 if (Count < 1)
                     throw new BACnetException("Buffer underflow");
                 int MACLength = Buffer[Index];
                 Index += MACLength + 1;
                 Count -= MACLength + 1;
+            }
+            // The hop count follows both addresses.
+            if ((NPDU & 0x20) != 0)
+            {
+                Index++;
+                Count--;
             }
             if (Count < 1)
                 throw new BACnetException("Buffer underflow");

@@ -122,7 +122,7 @@ namespace Brinonix.BACnet
         public static uint UpdateInterval = 118;
         public static uint VendorID = 120;
         public static uint VendorName = 121;
-        public static uint Required = 150;
+        public static uint Required = 105;
         public static uint PropertyList = 371;
         public static uint SerialNumber = 372;
     }

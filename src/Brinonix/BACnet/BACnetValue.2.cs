@@ -205,7 +205,7 @@ namespace Brinonix.BACnet
             {
                 // A context-tagged boolean is written as a tag with length 1 followed by one
                 // content octet holding 0 or 1.
-                Stream.WriteByte(Tag);
+                Stream.WriteByte((byte)(Tag | 1));
                 Stream.WriteByte(Temp);
             }
             else
@@ -468,9 +468,8 @@ namespace Brinonix.BACnet
             uint T = (uint)Type;
             if (Hidden)
                 T |= HiddenTypeOffset;
-            // The type must fit in the 10-bit field before shifting; the shift by 22 then drops
-            // anything above bit 9.
-            if (T > 1024) // Sec. 20.2.14
+            // The type must fit in the 10-bit field before shifting, so 1023 is the largest.
+            if (T > 1023) // Sec. 20.2.14
                 throw new ArgumentOutOfRangeException("Type");
             // Example: type 8 instance 1234 gives (8 << 22) + 1234 = 0x020004D2.
             _Value = (T << TypeShift) + Instance;

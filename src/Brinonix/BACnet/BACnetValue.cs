@@ -78,11 +78,11 @@ namespace Brinonix.BACnet
         }
 
         /// <summary>
-        /// Enum values encode as Unsigned, not Enumerated.
+        /// Enum values encode as Enumerated.
         /// </summary>
         public static implicit operator BACnetValue(Enum Value)
         {
-            return new BACnetUnsigned(Convert.ToUInt32(Value));
+            return new BACnetEnumerated(Convert.ToUInt32(Value));
         }
 
         public static implicit operator BACnetValue(int Value)
@@ -405,6 +405,8 @@ namespace Brinonix.BACnet
         /// </summary>
         public bool Equals(BACnetValue Other)
         {
+            if (Object.ReferenceEquals(Other, null))
+                return false;
             if (!Object.ReferenceEquals(_Value, Other._Value))
             {
                 if ((_Value == null) || (Other._Value == null))

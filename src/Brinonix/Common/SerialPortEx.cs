@@ -84,7 +84,8 @@ namespace Brinonix.Common
 
 		/// <summary>
 		/// Blocks until exactly Length bytes arrive; each Read throws TimeoutException after
-		/// Timeout ms without data. A non-persistent port is closed afterwards unless Partial.
+		/// Timeout ms without data. A non-persistent port is closed afterwards, timeout or not, unless
+		/// Partial.
 		/// </summary>
 		public byte[] Receive(int Length, bool Partial=false, int Timeout=100)
 		{
@@ -92,22 +93,27 @@ namespace Brinonix.Common
 			int Index = 0;
 			byte[] Result = new byte[Length];
 
-			while (true)
+			try
 			{
-				int BytesToRead = Length - Index;
-				if(BytesToRead <= 0)
+				while (true)
 				{
-					break;
+					int BytesToRead = Length - Index;
+					if(BytesToRead <= 0)
+					{
+						break;
+					}
+					// Read may return fewer bytes than asked for, hence the loop.
+					Index += Read(Result, Index, BytesToRead);
 				}
-				// Read may return fewer bytes than asked for, hence the loop.
-				Index += Read(Result, Index, BytesToRead);
 			}
-
-			lock(this)
+			finally
 			{
-				if(!Partial && !Persistent)
+				lock(this)
 				{
-					Close();
+					if(!Partial && !Persistent)
+					{
+						Close();
+					}
 				}
 			}
 
