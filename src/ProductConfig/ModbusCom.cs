@@ -185,7 +185,7 @@ namespace ProductConfig
                 // on read. Only the low 8 bits of each character survive.
                 UInt16 value = (UInt16)(p[i] << 8);
                 if (i + 1 < p.Count) {
-                    value |= p[i + 1];
+                    value |= (byte)p[i + 1];
                 }
 
                 try {
