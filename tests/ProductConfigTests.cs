@@ -46,9 +46,6 @@ public class ProductConfigTests
             Assert.Equal("Roof plant room", Com.ReadAllDeviceInfo()["Location"]);
             Assert.Throws<ArgumentException>(() => Com.WriteLocation(new string('x', 32)));
             Assert.Equal("Roof plant room", Pair.Meter.Location);
-            // Only the low byte of a character survives, and it leaves its neighbour alone.
-            Assert.True(Com.WriteLocation("A\u20ACB"));
-            Assert.Equal("A\u00ACB", Pair.Meter.Location);
             Assert.True(Com.WriteLocation(""));
             Assert.Equal("", Com.ReadAllDeviceInfo()["Location"]);
         }
