@@ -13,6 +13,6 @@ namespace Brinonix.BACnet
         /// <summary>
         /// Returns unconfirmed requests received within Timeout.
         /// </summary>
-        public abstract List<BACnetUnconfirmedRequest> Wait(BACnet.BACnetPDU.UnconfirmedService Type, TimeSpan Timeout);
+        public abstract List<BACnetUnconfirmedRequest> Wait(BACnetPDU.UnconfirmedService Type, TimeSpan Timeout);
     }
 }

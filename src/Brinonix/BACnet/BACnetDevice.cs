@@ -40,7 +40,7 @@ namespace Brinonix.BACnet
             if (Property == null)
                 throw new ArgumentNullException("Property");
 
-            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnet.BACnetPDU.ConfirmedService.ReadProperty);
+            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnetPDU.ConfirmedService.ReadProperty);
 
             // Object ID
             Property.Object.ID.Encode(Request, 0);
@@ -58,7 +58,7 @@ namespace Brinonix.BACnet
             if (!BACnetValue.CheckContextTag(Reply, 0, true))
                 throw new BACnetException("Expected object ID");
 
-            UInt32 ObjectID = Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+            UInt32 ObjectID = BACnetUnsigned.Decode(Reply);
             // The object ID check is skipped when the requested object is a Device, so a device
             // may answer with a different ID.
             if (ObjectID != Property.Object.ID && Property.Object.ID.Type != BACnetObjectType.Device)
@@ -67,7 +67,7 @@ namespace Brinonix.BACnet
             if (!BACnetValue.CheckContextTag(Reply, 1, true))
                 throw new BACnetException("Expected property ID");
 
-            UInt32 PropertyID = Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+            UInt32 PropertyID = BACnetUnsigned.Decode(Reply);
             if (PropertyID != Property.ID)
                 throw new BACnetException("Property ID mismatch: expected {0}, got {1}", Property.ID, PropertyID);
 
@@ -77,7 +77,7 @@ namespace Brinonix.BACnet
                 if (!BACnetValue.CheckContextTag(Reply, 2, true))
                     throw new BACnetException("Expected array index");
 
-                UInt32 ArrayIndex = Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+                UInt32 ArrayIndex = BACnetUnsigned.Decode(Reply);
                 if (ArrayIndex != Property.ArrayIndex)
                     throw new BACnetException("Array index mismatch: expected {0}, got {1}", Property.ArrayIndex, ArrayIndex);
             }
@@ -123,7 +123,7 @@ namespace Brinonix.BACnet
                 return;
             }
 
-            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnet.BACnetPDU.ConfirmedService.WriteProperty);
+            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnetPDU.ConfirmedService.WriteProperty);
 
             // Object ID
             Property.Object.ID.Encode(Request, 0);
@@ -144,7 +144,7 @@ namespace Brinonix.BACnet
             if (Priority != null && (Priority < 1 || Priority > 16))
                 throw new ArgumentOutOfRangeException("Priority", Priority, "Invalid priority");
             if (Priority != null)
-                Brinonix.BACnet.BACnetUnsigned.Encode(Request, 0x48, (UInt32)Priority.Value); // context tag 4
+                BACnetUnsigned.Encode(Request, 0x48, (UInt32)Priority.Value); // context tag 4
 
             // An out-of-range priority has already thrown above, so nothing is sent in that case.
             // Valid priorities are 1 to 16 and go after the closing tag.
@@ -156,7 +156,7 @@ namespace Brinonix.BACnet
         /// the tags for Context + 1. Several values inside one pair of tags become a BACnetArray. A
         /// single value is returned as itself.
         /// </summary>
-        private static BACnetValue DecodeSingle2(Stream Reply, Int32 Context, DecodeDelegate Decode)
+        private static BACnetValue DecodeSingle(Stream Reply, Int32 Context, DecodeDelegate Decode)
         {
             BACnetValue Result = null;
 
@@ -203,7 +203,7 @@ namespace Brinonix.BACnet
 
         private static BACnetValue DecodeSingle(Stream Reply, Int32 Context)
         {
-            return DecodeSingle2(Reply, Context, new DecodeDelegate(BACnetValue.Decode));
+            return DecodeSingle(Reply, Context, new DecodeDelegate(BACnetValue.Decode));
         }
 
         private static BACnetValueGroup DecodeReadMultiple(Stream Reply, Int32 Context)
@@ -223,29 +223,29 @@ namespace Brinonix.BACnet
             // Stops at the end of the stream or at the first byte that is not context tag 0.
             while (Reply.Position < Reply.Length && BACnetValue.CheckContextTag(Reply, 0, false))
             {
-                BACnetObject Object = new BACnetObject(Brinonix.BACnet.BACnetUnsigned.Decode(Reply));
+                BACnetObject Object = new BACnetObject(BACnetUnsigned.Decode(Reply));
 
                 if (!Once && Reply.ReadByte() != 0x1E)
                     throw new BACnetException("Missing property list open tag");
 
                 while (BACnetValue.CheckContextTag(Reply, PropertyTagBase, Once))
                 {
-                    BACnetProperty Property = new BACnetProperty(Object, (Brinonix.BACnet.BACnetUnsigned)Brinonix.BACnet.BACnetUnsigned.Decode(Reply));
-                    bool OpeningTag = false;
+                    BACnetProperty Property = new BACnetProperty(Object, BACnetUnsigned.Decode(Reply));
+                    bool ClosingTag = false;
                     BACnetValue Value = null;
 
                     // Only for a PropertyTagBase of 0: a list-closing tag right after the property
                     // ID means no index or value follows.
-                    if (PropertyTagBase + 1 == 1)
+                    if (PropertyTagBase == 0)
                     {
-                        OpeningTag = Reply.ReadByte() == 0x1F;
+                        ClosingTag = Reply.ReadByte() == 0x1F;
                         Reply.Seek(-1, SeekOrigin.Current);
                     }
 
-                    if (!OpeningTag)
+                    if (!ClosingTag)
                     {
                         if (BACnetValue.CheckContextTag(Reply, PropertyTagBase + 1, false))
-                            Property.ArrayIndex = (Brinonix.BACnet.BACnetUnsigned)Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+                            Property.ArrayIndex = BACnetUnsigned.Decode(Reply);
 
                         if (ExpectValues)
                         {
@@ -257,11 +257,11 @@ namespace Brinonix.BACnet
                             if (Property.ID == (uint)BACnetPropertyID.PropScale)
                                 Decoder = new DecodeDelegate(BACnetScale.Decode);
 
-                            Value = DecodeSingle2(Reply, PropertyTagBase + 2, Decoder);
+                            Value = DecodeSingle(Reply, PropertyTagBase + 2, Decoder);
 
                             // An optional priority follows the value at tag base + 3.
                             if (BACnetValue.CheckContextTag(Reply, PropertyTagBase + 3, false))
-                                Value.Priority = Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+                                Value.Priority = BACnetUnsigned.Decode(Reply);
                         }
                     }
 
@@ -287,7 +287,7 @@ namespace Brinonix.BACnet
         /// </summary>
         public BACnetValueGroup ReadMultiple(IEnumerable<BACnetProperty> Properties)
         {
-            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnet.BACnetPDU.ConfirmedService.ReadPropertyMultiple);
+            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnetPDU.ConfirmedService.ReadPropertyMultiple);
 
             BACnetObjectID PreviousObject = null;
             foreach (BACnetProperty Property in Properties)
@@ -323,7 +323,7 @@ namespace Brinonix.BACnet
             Property.ID.Encode(Stream, 0);
 
             if (ArrayIndex != null)
-                Brinonix.BACnet.BACnetUnsigned.Encode(Stream, 0x18, ArrayIndex.Value);
+                BACnetUnsigned.Encode(Stream, 0x18, ArrayIndex.Value);
             else if (Property.ArrayIndex != null)
                 Property.ArrayIndex.Encode(Stream, 1);
 
@@ -334,7 +334,7 @@ namespace Brinonix.BACnet
 
         public void WriteMultiple(BACnetValueGroup Values)
         {
-            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnet.BACnetPDU.ConfirmedService.WritePropertyMultiple);
+            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnetPDU.ConfirmedService.WritePropertyMultiple);
 
             BACnetObjectID PreviousObject = null;
             foreach (KeyValuePair<BACnetProperty, BACnetValue> kvp in Values)
@@ -385,7 +385,7 @@ namespace Brinonix.BACnet
 
         public Byte[] ConfirmedPrivateTransfer(params BACnetValue[] Values)
         {
-            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnet.BACnetPDU.ConfirmedService.ConfirmedPrivateTransfer);
+            BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnetPDU.ConfirmedService.ConfirmedPrivateTransfer);
 
             int i = 0;
             // Values take context tags 0, 1, 2 … in the order given.
@@ -397,8 +397,8 @@ namespace Brinonix.BACnet
             // The acknowledgement echoes the vendor ID and service number; its result block, when
             // it carries one, sits inside context tag 2.
             BACnetPDU Reply = Request.Reply;
-            Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
-            Brinonix.BACnet.BACnetUnsigned.Decode(Reply);
+            BACnetUnsigned.Decode(Reply);
+            BACnetUnsigned.Decode(Reply);
             if (Reply.Position == Reply.Length)
                 return null;
             if (Reply.ReadByte() != 0x2E)
@@ -420,7 +420,7 @@ namespace Brinonix.BACnet
 
             while (i > 0)
             {
-                BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnet.BACnetPDU.ConfirmedService.AtomicFileRead);
+                BACnetConfirmedRequest Request = new BACnetConfirmedRequest(BACnetPDU.ConfirmedService.AtomicFileRead);
 
                 File.ID.Encode(Request);
                 Request.WriteByte(0x0E); // opening tag 0
@@ -467,7 +467,7 @@ namespace Brinonix.BACnet
             public BACnetCharString Name;
         }
 
-        private BACnetUnconfirmedRequest Who(BACnet.BACnetPDU.UnconfirmedService Service, Brinonix.BACnet.BACnetUnsigned Minimum, Brinonix.BACnet.BACnetUnsigned Maximum)
+        private BACnetUnconfirmedRequest Who(BACnetPDU.UnconfirmedService Service, BACnetUnsigned Minimum, BACnetUnsigned Maximum)
         {
             BACnetUnconfirmedRequest Request = new BACnetUnconfirmedRequest(Service);
 
@@ -483,12 +483,12 @@ namespace Brinonix.BACnet
         private List<IHaveResult> WaitIHave()
         {
             // Collects I-Have replies for a fixed 250 ms.
-            List<BACnetUnconfirmedRequest> Requests = _DataLink.Wait(BACnet.BACnetPDU.UnconfirmedService.IHave, TimeSpan.FromMilliseconds(250));
+            List<BACnetUnconfirmedRequest> Requests = _DataLink.Wait(BACnetPDU.UnconfirmedService.IHave, TimeSpan.FromMilliseconds(250));
             List<IHaveResult> Result = null;
 
             foreach (BACnetUnconfirmedRequest Request in Requests)
             {
-                if (Request.Service == BACnet.BACnetPDU.UnconfirmedService.IHave)
+                if (Request.Service == BACnetPDU.UnconfirmedService.IHave)
                 {
                     if (Result == null)
                         Result = new List<IHaveResult>();
@@ -508,9 +508,9 @@ namespace Brinonix.BACnet
             return Result;
         }
 
-        public List<IHaveResult> WhoHas(BACnetCharString Name, Brinonix.BACnet.BACnetUnsigned Minimum = null, Brinonix.BACnet.BACnetUnsigned Maximum = null)
+        public List<IHaveResult> WhoHas(BACnetCharString Name, BACnetUnsigned Minimum = null, BACnetUnsigned Maximum = null)
         {
-            BACnetUnconfirmedRequest Request = Who(BACnet.BACnetPDU.UnconfirmedService.WhoHas, Minimum, Maximum);
+            BACnetUnconfirmedRequest Request = Who(BACnetPDU.UnconfirmedService.WhoHas, Minimum, Maximum);
 
             // A search by name uses context tag 3. A search by object ID uses 2. The limits use 0
             // and 1.
@@ -521,9 +521,9 @@ namespace Brinonix.BACnet
             return WaitIHave();
         }
 
-        public List<IHaveResult> WhoHas(BACnetObjectID ID, Brinonix.BACnet.BACnetUnsigned Minimum = null, Brinonix.BACnet.BACnetUnsigned Maximum = null)
+        public List<IHaveResult> WhoHas(BACnetObjectID ID, BACnetUnsigned Minimum = null, BACnetUnsigned Maximum = null)
         {
-            BACnetUnconfirmedRequest Request = Who(BACnet.BACnetPDU.UnconfirmedService.WhoHas, Minimum, Maximum);
+            BACnetUnconfirmedRequest Request = Who(BACnetPDU.UnconfirmedService.WhoHas, Minimum, Maximum);
 
             ID.Encode(Request, 2);
 
@@ -532,9 +532,9 @@ namespace Brinonix.BACnet
             return WaitIHave();
         }
 
-        public void WhoIs(Brinonix.BACnet.BACnetUnsigned Minimum = null, Brinonix.BACnet.BACnetUnsigned Maximum = null)
+        public void WhoIs(BACnetUnsigned Minimum = null, BACnetUnsigned Maximum = null)
         {
-            BACnetUnconfirmedRequest Request = Who(BACnet.BACnetPDU.UnconfirmedService.WhoIs, Minimum, Maximum);
+            BACnetUnconfirmedRequest Request = Who(BACnetPDU.UnconfirmedService.WhoIs, Minimum, Maximum);
 
             // Replies are not collected here.
             _DataLink.Send(Request, 0xFF);
@@ -542,7 +542,7 @@ namespace Brinonix.BACnet
 
         public void TimeSynchronization(BACnetDateTime CurrentTime = null)
         {
-            BACnetUnconfirmedRequest Request = new BACnetUnconfirmedRequest(BACnet.BACnetPDU.UnconfirmedService.TimeSynchronization);
+            BACnetUnconfirmedRequest Request = new BACnetUnconfirmedRequest(BACnetPDU.UnconfirmedService.TimeSynchronization);
 
             // When no time is given, local time is used. Date and time are encoded untagged, date
             // first.
