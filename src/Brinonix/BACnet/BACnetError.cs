@@ -98,9 +98,9 @@ namespace Brinonix.BACnet
                 if (Stream.ReadByte() != 0x0E)
                     throw new BACnetException("Missing error open tag");
             }
-            // The casts through int turn the decoded value into the enum with no range check.
-            _Class = (ErrorClass)(int)(BACnetUnsigned.Decode(Stream));
-            _Code = (ErrorCode)(int)(BACnetUnsigned.Decode(Stream));
+            // The casts turn the decoded value into the enum with no range check.
+            _Class = (ErrorClass)BACnetUnsigned.Decode(Stream);
+            _Code = (ErrorCode)BACnetUnsigned.Decode(Stream);
             if (Context.HasValue)
             {
                 if (Stream.ReadByte() != 0x0F)

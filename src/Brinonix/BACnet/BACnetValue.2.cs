@@ -1384,12 +1384,12 @@ namespace Brinonix.BACnet
             // are shown as numbers.
             if (DayOfWeek == (DayOfWeek)Undefined)
                 DayOfWeekName = "???";
-            else if ((int)DayOfWeek < (int)7)
+            else if ((int)DayOfWeek < 7)
                 DayOfWeekName = DayOfWeek.ToString();
             else
                 DayOfWeekName = ((int)DayOfWeek).ToString();
             return string.Format("{0}-{1}-{2} ({3})",
-                (Year == 2155) ? "????" : Year.ToString("D4"),
+                (Year == ZeroYear + Undefined) ? "????" : Year.ToString("D4"),
                 MonthName,
                 (Day == Undefined) ? "??" : Day.ToString("D2"),
                 DayOfWeekName);
@@ -1732,8 +1732,8 @@ namespace Brinonix.BACnet
                 throw new ArgumentException("ContextTag must be null");
             // 0x08 is context class with tag number 0; 0x18 is tag number 1. The low length bits
             // are filled in by the encoder.
-            BACnetUnsigned.Encode(Stream, (byte)0x08, Multiplier); // Context tag 0
-            BACnetUnsigned.Encode(Stream, (byte)0x18, Divisor); // Context tag 1
+            BACnetUnsigned.Encode(Stream, 0x08, Multiplier); // Context tag 0
+            BACnetUnsigned.Encode(Stream, 0x18, Divisor); // Context tag 1
         }
 
         /// <summary>

@@ -39,13 +39,13 @@ namespace Brinonix.BACnet
             if (!CheckContextTag(Stream, 0, true))
                 throw new BACnetException("Expected object ID");
             // The check only peeks, so the decoder still reads the tag byte itself.
-            _ObjectID = (BACnetObjectID)BACnetUnsigned.Decode(Stream);
+            _ObjectID = BACnetUnsigned.Decode(Stream);
             if (!CheckContextTag(Stream, 1, true))
                 throw new BACnetException("Expected property ID");
-            _PropertyID = (BACnetUnsigned)BACnetUnsigned.Decode(Stream);
+            _PropertyID = BACnetUnsigned.Decode(Stream);
             // The array index is optional; when absent it stays null.
             if (CheckContextTag(Stream, 2, false))
-                _ArrayIndex = (BACnetUnsigned)BACnetUnsigned.Decode(Stream);
+                _ArrayIndex = BACnetUnsigned.Decode(Stream);
             if (Stream.ReadByte() != 0x1F)
                 throw new BACnetException("Missing error close tag 1");
         }
