@@ -10,8 +10,7 @@ namespace ProductConfig
     class ModbusCom : Com
     {
         /// <summary>
-        /// These are holding-register numbers. SlaveAddress 123 and Location 276 are repeated as
-        /// literals in WriteAddress and WriteLocation, so they must change together.
+        /// These are holding-register numbers.
         /// </summary>
         enum ModBusRegAddress
         {
@@ -129,11 +128,9 @@ namespace ProductConfig
             // If the pattern does not match, the groups are empty strings, so model, serial number
             // and firmware come back empty rather than null.
             Match m = re.Match(rt2000sn);
-            string vendor = m.Groups["vendor"].Value;
             _model = m.Groups["model"].Value;
             _serialNumber = m.Groups["sn"].Value;
             _fwVersion = m.Groups["rev"].Value;
-            string location = Location;
 
             ret = new Dictionary<string, string>() {
                 { "Address", Address },
@@ -159,7 +156,7 @@ namespace ProductConfig
 
         public bool WriteAddress(int address) {
             try {
-                _mb.WriteRegister(123, (ushort)address);
+                _mb.WriteRegister((int)ModBusRegAddress.SlaveAddress, (ushort)address);
             } catch (Exception) {
                 return false;
             }
@@ -191,7 +188,7 @@ namespace ProductConfig
                 try {
                     // The registers are written one at a time. A failure partway leaves the
                     // earlier registers already changed on the meter.
-                    _mb.WriteRegister(276 + (i/2), value);
+                    _mb.WriteRegister((int)ModBusRegAddress.Location + (i/2), value);
                 } catch (Exception) {
                     return false;
                 }
